@@ -2,7 +2,7 @@
 // spawns the player on the client and runs frames until the licence check has ended.
 using CitizenFX.Core;
 
-Host.Load(args.Length > 0 ? args[0] : "002_TelleRenCarLockPick/src/TelleRen-CarLockPick");
+Host.Load(args.Length > 0 ? args[0] : "TelleRen-CarLockPick");
 Host.Server("onResourceStart", Host.ResourceName);
 Host.Client("playerSpawned");
 while (Host.Busy)

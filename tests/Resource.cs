@@ -6,7 +6,7 @@ using Xunit;
 
 static class Resource
 {
-    public static readonly string Shipped = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../002_TelleRenCarLockPick/src/TelleRen-CarLockPick"));
+    public static readonly string Shipped = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../TelleRen-CarLockPick"));
 
     // A copy of the shipped resource in a folder of that name, with these settings.
     public static string Copy(string name, string settings)
