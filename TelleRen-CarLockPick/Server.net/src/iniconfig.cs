@@ -50,13 +50,13 @@ namespace Config.Reader
                             string dictKey = $"[{currentSection}]{key}".ToLower();
                             if (dict.ContainsKey(dictKey))
                             {
-                                int retVal = 1;
+                                int i = 1;
                                 for (; ; )
                                 {
-                                    string dickkeyR = $"{dictKey}-{++retVal}";
-                                    if (!dict.ContainsKey(dickkeyR))
+                                    string currentKey = $"{dictKey}-{++i}";
+                                    if (!dict.ContainsKey(currentKey))
                                     {
-                                        dict.Add(dickkeyR, value);
+                                        dict.Add(currentKey, value);
                                         break;
                                     }
                                 }
