@@ -10,9 +10,9 @@ namespace ZaldaLor.Client
     {
         bool pickingLock = false;
         iniconfig config = new iniconfig("TelleRen-CarLockPick", "settings.ini");
-        Random r = new Random();
+        Random random = new Random();
         string displayTextText = "";
-        TextColor tc = new TextColor();
+        TextColor textColor = new TextColor();
         bool displaying = false;
 
         public ClientMain()
@@ -84,7 +84,7 @@ namespace ZaldaLor.Client
                             Game.PlayerPed.IsPositionFrozen = true;
                             Game.Player.Character.Task.PlayAnimation("mp_common_heist", "pick_door", 3.0f, 1.0f, -1, AnimationFlags.Loop, 1.0f);
 
-                            int wait = r.Next(7000, 18000);
+                            int wait = random.Next(7000, 18000);
                             int timer = GetGameTimer();
                             bool bailed = false;
                             while (GetGameTimer() - timer < (wait))
@@ -111,7 +111,7 @@ namespace ZaldaLor.Client
                                 v.LockStatus = VehicleLockStatus.Unlocked;
                                 v.NeedsToBeHotwired = true;
 
-                                int chance = r.Next(0, 100);
+                                int chance = random.Next(0, 100);
                                 if (chance > 33)
                                 {
                                     SetVehicleAlarm(vehicle, true);
@@ -169,7 +169,7 @@ namespace ZaldaLor.Client
             Vector3 surfaceNormal = new Vector3();
             int entityHit = -1;
 
-            int result = GetRaycastResult(RayHandle, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
+            GetRaycastResult(RayHandle, ref hit, ref endCoords, ref surfaceNormal, ref entityHit);
 
             return entityHit;
         }
@@ -196,10 +196,10 @@ namespace ZaldaLor.Client
 
             displayTextText = text;
 
-            tc.r = r;
-            tc.g = g;
-            tc.b = b;
-            tc.a = a;
+            textColor.r = r;
+            textColor.g = g;
+            textColor.b = b;
+            textColor.a = a;
             Tick += displayTextTick;
 
             while ((GetGameTimer() - start) < duration && displaying == true)
@@ -231,7 +231,7 @@ namespace ZaldaLor.Client
             SetTextWrap(0.0f, 1.0f);
             SetTextScale(1.0f, 1.0f);
             SetTextJustification(0);
-            SetTextColour(tc.r, tc.g, tc.b, tc.a);
+            SetTextColour(textColor.r, textColor.g, textColor.b, textColor.a);
             SetTextOutline();
             BeginTextCommandDisplayText("STRING");
             AddTextComponentSubstringPlayerName(displayTextText);
